@@ -53,7 +53,6 @@ namespace Dratavo.Tools.IPC
             }
         }
 
-        // Sends, under the lock, what waits once the peer is connected.
         private void Flush()
         {
             if (_socket == null)
@@ -68,7 +67,6 @@ namespace Dratavo.Tools.IPC
 
         private void Run()
         {
-            // Closing the sockets ends this loop with an exception.
             try
             {
                 if (_listener != null)
@@ -86,12 +84,12 @@ namespace Dratavo.Tools.IPC
                 while (true)
                 {
                     byte[] data = reader.ReadBytes(reader.ReadInt32());
-                    // An unhandled buffer is offered again until it is taken or the channel is disposed.
+                    // An unhandled buffer is offered again.
                     while (!_disposed && (OnReadCallback == null || !OnReadCallback(data)))
                         Thread.Sleep(50);
                 }
             }
-            catch (Exception)
+            catch (Exception) // closing the sockets ends the loop
             {
             }
         }
