@@ -101,6 +101,10 @@ namespace NorsaRex.ClientAPI.ProtoMQ
 
         public void Dispose()
         {
+            foreach (int pid in new List<int>(IPC.Keys))
+            {
+                RemoveClient(pid);
+            }
         }
     }
 

@@ -59,7 +59,7 @@ namespace NorsaRex.ClientAPI.ProtoMQ.Tests
         }
 
         [Fact]
-        public void RemovesClients()
+        public void RemovesAndDisposesClients()
         {
             string path = Path.Combine(Path.GetTempPath(), "PID-7301");
             ProtoNetwork network = new ProtoNetwork();
@@ -70,6 +70,10 @@ namespace NorsaRex.ClientAPI.ProtoMQ.Tests
             network.RemoveClient(7302);
             Assert.True(File.Exists(path));
             network.RemoveClient(7301);
+            Assert.Empty(network.IPC);
+            Assert.False(File.Exists(path));
+            network.AddClient(7301);
+            network.Dispose();
             Assert.Empty(network.IPC);
             Assert.False(File.Exists(path));
         }
